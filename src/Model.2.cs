@@ -1,0 +1,58 @@
+using System.Windows.Input;
+namespace RPA.ManagedBA
+{
+    /// <summary>
+    /// Order is not relied on here; RootViewModel compares states by name only.
+    /// </summary>
+    public enum InstallationState
+    {
+        Initializing,
+        Help,
+        Detecting,
+        Waiting,
+        Planning,
+        Applying,
+        Applied,
+        Failed,
+        FileInUse
+    }
+    public enum DetectionState
+    {
+        Absent,
+        Present,
+        Older,
+        Same,
+        Newer
+    }
+    /// <summary>
+    /// Values follow the Win32 MessageBox return codes, starting from Ok = 1.
+    /// </summary>
+    public enum NativeMessageBoxResult : uint
+    {
+        None = 0,
+        Ok,
+        Cancel,
+        Abort,
+        Retry,
+        Ignore,
+        Yes,
+        No,
+        Close,
+        Help,
+        TryAgain,
+        Continue
+    }
+    public enum InstallationType
+    {
+        Dev,
+        Prod
+    }
+    public interface IRelayCommand : ICommand
+    {
+        /// <summary>
+        /// Raises CanExecuteChanged so bound controls re-query state that changed outside command
+        /// parameters.
+        /// </summary>
+        void UpdateCanExecuteState();
+    }
+}
