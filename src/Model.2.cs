@@ -47,6 +47,22 @@ namespace RPA.ManagedBA
         Dev,
         Prod
     }
+    /// <summary>
+    /// None is the default, so the first read of RootViewModel.WizardPage picks the start page.
+    /// </summary>
+    public enum WizardPage
+    {
+        None,
+        Welcome,
+        LicenseAgreement,
+        InstallDir,
+        InstallationType,
+        Certificates,
+        NetworkConfiguration,
+        BotsConfiguration,
+        MaintenanceWelcome,
+        Uninstall
+    }
     public interface IRelayCommand : ICommand
     {
         /// <summary>

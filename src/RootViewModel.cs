@@ -495,6 +495,8 @@ namespace RPA.ManagedBA
                 {
                     this.wizardPage = value;
                     OnPropertyChanged("WizardPage");
+                    OnPropertyChanged("ShowNextButton");
+                    OnPropertyChanged("ShowInstallButton");
                 }
             }
         }
