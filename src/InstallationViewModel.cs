@@ -222,7 +222,6 @@ namespace RPA.ManagedBA
 
         private void Error(object sender, ErrorEventArgs e)
         {
-            Logger.Info("Error {0}: {1}", e.ErrorCode, e.ErrorMessage);
             if (!String.IsNullOrEmpty(e.ErrorMessage))
             {
                 CustomBA.Model.FailureMessage = e.ErrorMessage;
