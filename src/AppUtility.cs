@@ -88,8 +88,15 @@ namespace RPA.ManagedBA
             try
             {
                 // Processes whose path cannot be read give an empty string, so they never match a
-                // non-empty prefix. Any enumeration failure reports false.
-                found = System.Diagnostics.Process.GetProcesses().Any(p => GetExecutablePath(p).StartsWith(path, StringComparison.OrdinalIgnoreCase));
+                // non-empty prefix. Any enumeration failure reports false. Each process checked is
+                // disposed, closing the handle that reading its path opened.
+                found = System.Diagnostics.Process.GetProcesses().Any(p =>
+                {
+                    using (p)
+                    {
+                        return GetExecutablePath(p).StartsWith(path, StringComparison.OrdinalIgnoreCase);
+                    }
+                });
             }
             catch
             {

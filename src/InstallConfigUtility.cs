@@ -62,9 +62,12 @@ namespace RPA.ManagedBA
 				// General
 				model.InstallDirectory = (String)configValues[INSTALL_DIR] ?? model.InstallDirectory;
 				InstallationType installationType = model.InstallationType;
-				// The type name is matched ignoring case, so "prod" and "Prod" both parse.
-				Enum.TryParse((String)configValues[INSTALLATION_TYPE], true, out installationType);
-				model.InstallationType = installationType;
+				// The type name is matched ignoring case, so "prod" and "Prod" both parse. A missing
+				// or unparsable value keeps the model's type.
+				if (Enum.TryParse((String)configValues[INSTALLATION_TYPE], true, out installationType))
+				{
+					model.InstallationType = installationType;
+				}
 
 				// Network and Zookeeper keys are read only for Prod installs. For other types they
 				// are ignored even if they are present in the file.

@@ -54,6 +54,14 @@ namespace RPA.ManagedBA
                 return;
             }
 
+            // The handle is zero until the window's source is created, as when the property is
+            // set in markup, so the value is applied once the source exists.
+            if (new WindowInteropHelper(window).Handle == IntPtr.Zero)
+            {
+                window.SourceInitialized += (sender, args) => DisableCloseButtonChangedCallback(window, e);
+                return;
+            }
+
             var result = (bool)e.NewValue;
 
             if (result)
@@ -68,8 +76,7 @@ namespace RPA.ManagedBA
 
         private static void DisableCloseButton(Window w)
         {
-            // The handle is zero until the window has been shown, so setting the property before
-            // the source is created has no effect.
+            // Called only once the window's source exists, so the handle is set.
             var hwnd = new WindowInteropHelper(w).Handle;
 
             // Passing false returns the window's current menu instead of resetting it to the
