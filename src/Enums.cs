@@ -1,4 +1,3 @@
-using System.Windows.Input;
 namespace RPA.ManagedBA
 {
     /// <summary>
@@ -62,13 +61,5 @@ namespace RPA.ManagedBA
         BotsConfiguration,
         MaintenanceWelcome,
         Uninstall
-    }
-    public interface IRelayCommand : ICommand
-    {
-        /// <summary>
-        /// Raises CanExecuteChanged so bound controls re-query state that changed outside command
-        /// parameters.
-        /// </summary>
-        void UpdateCanExecuteState();
     }
 }
