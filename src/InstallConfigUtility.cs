@@ -125,7 +125,7 @@ namespace RPA.ManagedBA
 					// Workers are read from bot_unit_1 to bot_unit_99, stopping at the first
 					// missing or unparsable entry. For example, if bot_unit_3 is absent,
 					// bot_unit_4 and later are never read.
-					for (int i = 1; i <= 99; i++)
+					for (int i = 1; i <= Bot.MAX_BOT_COUNT; i++)
 					{
 						Bot worker = ParseBot(BOT_UNIT + i, (String)configValues[BOT_UNIT + i], false);
 						if (worker == null)
@@ -243,7 +243,7 @@ namespace RPA.ManagedBA
 				{
 					// Unit keys from bots.Count up to 99 are removed. Otherwise, after the list
 					// shrinks, the next load would read the old units back.
-					for (int i = bots.Count; i <= 99; i++)
+					for (int i = bots.Count; i <= Bot.MAX_BOT_COUNT; i++)
 					{
 						RemoveIniKey(ref iniConfig, BOT_UNIT + i);
 					}

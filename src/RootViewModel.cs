@@ -57,12 +57,12 @@ namespace RPA.ManagedBA
             devBots = new ObservableCollection<Bot>();
             // A development install gets one bot for the current user on agent port 10000 and
             // worker port 15201.
-            devBots.Add(new Bot { AgentPort = 10000, WorkerPort = 15201, Username = UserUtility.GetCurrentUserName().ToLower(), Fleet = "shared" });
+            devBots.Add(new Bot { AgentPort = Bot.AGENT_START_PORT, WorkerPort = Bot.WORKER_START_PORT, Username = UserUtility.GetCurrentUserName().ToLower(), Fleet = Bot.DEFAULT_FLEET });
             serverProdBots = new ObservableCollection<Bot>();
             // The production list starts with two bots because validation requires at least two
             // when multiple bots are supported. Only the second bot has a worker port and a fleet.
-            serverProdBots.Add(new Bot { AgentPort = 10000, Username = UserUtility.GetCurrentUserName().ToLower() });
-            serverProdBots.Add(new Bot { AgentPort = 10001, WorkerPort = 15201, Fleet = "shared" });
+            serverProdBots.Add(new Bot { AgentPort = Bot.AGENT_START_PORT, Username = UserUtility.GetCurrentUserName().ToLower() });
+            serverProdBots.Add(new Bot { AgentPort = 10001, WorkerPort = Bot.WORKER_START_PORT, Fleet = Bot.DEFAULT_FLEET });
         }
         public InstallationViewModel InstallationViewModel { get; private set; }
         public ProgressViewModel ProgressViewModel { get; private set; }
@@ -588,9 +588,9 @@ namespace RPA.ManagedBA
                             // bot has no worker port, so when it is the only one the new bot gets
                             // 15201. For example, after agent 10001 and worker 15201 the next bot
                             // gets 10002 and 15202.
-                            Bots.Add(new Bot { AgentPort = Bots.Last().AgentPort + 1, WorkerPort = Bots.Count == 1 ? 15201 : Bots.Last().WorkerPort + 1, Fleet = "shared" });
+                            Bots.Add(new Bot { AgentPort = Bots.Last().AgentPort + 1, WorkerPort = Bots.Count == 1 ? Bot.WORKER_START_PORT : Bots.Last().WorkerPort + 1, Fleet = Bot.DEFAULT_FLEET });
                             OnPropertyChanged("Bots");
-                        }, param => MultipleBotInstall && Bots.Count <= 99
+                        }, param => MultipleBotInstall && Bots.Count <= Bot.MAX_BOT_COUNT
                     );
                 }
                 return this.addBotCommand;
